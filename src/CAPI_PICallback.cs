@@ -13,6 +13,8 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using QualaTia.JalveRix.CSDK;
 using System.Runtime.InteropServices;
+using PROGMONCBEnv = CBEnv;
+using ONETOUCHCBEnv = OTENV;
 
 /// <summary>
 /// The native slot holds only a GCHandle value stored as an int, which the Module helpers read and
