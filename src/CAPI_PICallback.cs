@@ -26,7 +26,8 @@ internal struct CBEnv
 }
 
 /// <summary>
-/// Same one-int layout as CBEnv; n, o, p and q use it for ONETOUCHCB targets.
+/// Same one-int layout as CBEnv; the OTENV overloads of AllocHandle, FreeHandle, SetTarget and
+/// GetTarget use it for ONETOUCHCB targets.
 /// </summary>
 internal struct OTENV
 {
@@ -40,24 +41,24 @@ internal partial class Module
 	/// string buffers are freed by the same allocator that made them.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity, DllImport("MSVCR90.dll", EntryPoint = "??3@YAXPAX@Z", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
-	public extern unsafe static void delete(void* p0);
+	public extern unsafe static void delete(void* block);
 
 	[SuppressUnmanagedCodeSecurity, DllImport("MSVCR90.dll", EntryPoint = "??2@YAPAXI@Z", CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
-	public extern unsafe static void* @new(uint p0);
+	public extern unsafe static void* @new(uint size);
 
 	/// <summary>
 	/// Allocates a handle with no target and stores its value in the envelope; ToInt32 can hold
 	/// only a 32-bit handle value.
 	/// </summary>
 	[SpecialName]
-	public unsafe static PROGMONCBEnv* f(PROGMONCBEnv* r)
+	public unsafe static PROGMONCBEnv* InitEnvelope(PROGMONCBEnv* r)
 	{
 		*(int*)r = ((global::System.IntPtr)global::System.Runtime.InteropServices.GCHandle.Alloc(null)).ToInt32();
         return r;
 	}
 
 	[SpecialName]
-	public unsafe static ONETOUCHCBEnv* g(ONETOUCHCBEnv* r)
+	public unsafe static ONETOUCHCBEnv* InitEnvelope(ONETOUCHCBEnv* r)
 	{
 		*(int*)r = ((global::System.IntPtr)global::System.Runtime.InteropServices.GCHandle.Alloc(null)).ToInt32();
         return r;
@@ -67,9 +68,9 @@ internal partial class Module
 	/// Frees the handle first, then releases the block only when bit 0 of flags is set: flags 1
 	/// does both, while flags 0 frees only the handle.
 	/// </summary>
-	public unsafe static void* h(ONETOUCHCBEnv* r, uint flags)
+	public unsafe static void* DeleteEnvelope(ONETOUCHCBEnv* r, uint flags)
 	{
-		Module.i(r);
+		Module.ClearEnvelope(r);
 		if ((flags & 1) != 0)
 		{
 			Module.delete((void*)r);
@@ -77,7 +78,7 @@ internal partial class Module
 		return (void*)r;
 	}
 
-	public unsafe static void i(ONETOUCHCBEnv* r)
+	public unsafe static void ClearEnvelope(ONETOUCHCBEnv* r)
 	{
 		// Rebuilds the handle from the stored int, and after Free the slot is zeroed.
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
@@ -86,56 +87,56 @@ internal partial class Module
 	}
 
 	[SpecialName]
-	public unsafe static CBEnv* j(CBEnv* r)
+	public unsafe static CBEnv* AllocHandle(CBEnv* r)
 	{
 		*(int*)r = ((global::System.IntPtr)global::System.Runtime.InteropServices.GCHandle.Alloc(null)).ToInt32();
         return r;
 	}
 
-	public unsafe static void k(CBEnv* r)
+	public unsafe static void FreeHandle(CBEnv* r)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
 		gCHandle.Free();
 		*(int*)r = 0;
 	}
 
-	public unsafe static CBEnv* l(CBEnv* r, PROGMONCB _var)
+	public unsafe static CBEnv* SetTarget(CBEnv* r, PROGMONCB target)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
-		// Setting Target keeps the callback object reachable for as long as the handle lives; m
-		// reads it back with a cast.
-		gCHandle.Target = _var;
+		// Setting Target keeps the callback object reachable for as long as the handle lives;
+		// GetTarget reads it back with a cast.
+		gCHandle.Target = target;
 		return r;
 	}
 
-	public unsafe static PROGMONCB m(CBEnv* r)
+	public unsafe static PROGMONCB GetTarget(CBEnv* r)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
 		return (PROGMONCB)gCHandle.Target;
 	}
 
 	[SpecialName]
-	public unsafe static OTENV* n(OTENV* r)
+	public unsafe static OTENV* AllocHandle(OTENV* r)
 	{
 		*(int*)r = ((global::System.IntPtr)global::System.Runtime.InteropServices.GCHandle.Alloc(null)).ToInt32();
         return r;
 	}
 
-	public unsafe static void o(OTENV* r)
+	public unsafe static void FreeHandle(OTENV* r)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
 		gCHandle.Free();
 		*(int*)r = 0;
 	}
 
-	public unsafe static OTENV* p(OTENV* r, ONETOUCHCB _var)
+	public unsafe static OTENV* SetTarget(OTENV* r, ONETOUCHCB target)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
-		gCHandle.Target = _var;
+		gCHandle.Target = target;
 		return r;
 	}
 
-	public unsafe static ONETOUCHCB q(OTENV* r)
+	public unsafe static ONETOUCHCB GetTarget(OTENV* r)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
 		return (ONETOUCHCB)gCHandle.Target;

@@ -33,7 +33,7 @@ public class CallbackTests
 	public unsafe void ProgressCallbackIsBoundToItsEnvelope()
 	{
 		var cb = new Progress();
-		PROGMONCB bound = Module.m(Envelope(cb));
+		PROGMONCB bound = Module.GetTarget(Envelope(cb));
 		Assert.Same(cb, bound);
 		bound.CallBack(new PROGRESSMONITOR { ProcessId = 7, Percent = 42 });
 		Assert.Equal(7, cb.Last.ProcessId);
@@ -72,16 +72,16 @@ public class CallbackTests
 	public unsafe void EnvelopeHelpersSetReadAndFreeTheHandle()
 	{
 		var cb = new Progress();
-		CBEnv* env = Module.j((CBEnv*)Module.@new(4u));
-		Module.l(env, cb);
-		Assert.Same(cb, Module.m(env));
-		Module.k(env);
+		CBEnv* env = Module.AllocHandle((CBEnv*)Module.@new(4u));
+		Module.SetTarget(env, cb);
+		Assert.Same(cb, Module.GetTarget(env));
+		Module.FreeHandle(env);
 		Assert.Equal(0, *(int*)env);
 		Module.delete(env);
 
-		OTENV* block = Module.g((OTENV*)Module.@new(4u));
+		OTENV* block = Module.InitEnvelope((OTENV*)Module.@new(4u));
 		Assert.NotEqual(0, *(int*)block);
-		Assert.True(Module.h(block, 0) == block);
+		Assert.True(Module.DeleteEnvelope(block, 0) == block);
 		Assert.Equal(0, *(int*)block);
 		Module.delete(block);
 	}
