@@ -103,8 +103,8 @@ internal partial class Module
 	public unsafe static CBEnv* SetTarget(CBEnv* r, PROGMONCB target)
 	{
 		global::System.Runtime.InteropServices.GCHandle gCHandle = (global::System.Runtime.InteropServices.GCHandle)(new global::System.IntPtr(*(int*)r));
-		// Setting Target keeps the callback object reachable for as long as the handle lives;
-		// GetTarget reads it back with a cast.
+		// Setting Target keeps the callback object reachable while the handle lives; GetTarget
+		// reads it back with a cast.
 		gCHandle.Target = target;
 		return r;
 	}
