@@ -212,8 +212,8 @@ namespace QualaTia.JalveRix.CSDK
 		public unsafe ONETOUCHCB()
 		{
 			// Unlike PROGMONCB, this constructor makes no envelope or handle.
-			this.envelope = (ONETOUCHCBEnv*)null;
-			this.strImageFile = (sbyte*)null;
+			this.envelope = null;
+			this.strImageFile = null;
 		}
 
 		public unsafe sbyte* setString(string pImageFile)
@@ -224,7 +224,7 @@ namespace QualaTia.JalveRix.CSDK
 			if (this.strImageFile != null)
 			{
 				Module.delete((void*)this.strImageFile);
-				this.strImageFile = (sbyte*)null;
+				this.strImageFile = null;
 			}
 			if (pImageFile != null)
 			{
